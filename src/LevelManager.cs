@@ -83,7 +83,7 @@ public class LevelManager : MonoBehaviour {
         _instance.gameOverPanel.SetActive(false);
         _instance.levelMover.transform.localPosition = Vector3.zero;
         _instance.StartCoroutine(_instance.fadeBackgroundIn());
-        if(GameManager.GetActiveMode() == GameManager.GameMode.Classic) {
+        if(GameManager.GetActiveMode() == GameManager.Mode.TIMED) {
             _instance.StartCoroutine(_instance.fadeTextIn(_instance.timerText, 1.0f, 0));
         }
         else {
