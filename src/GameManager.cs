@@ -208,7 +208,7 @@ public class GameManager : MonoBehaviour {
 		if( savedMode == "KEEP_SCORE" ) {
 			gameMode = Mode.KEEP_SCORE;
 		} else {
-			gameMode = Mode.KEEP_SCORE;
+			gameMode = Mode.TIMED;
 		}
 		characterCount = PlayerPrefs.GetInt ("CharacterCountSelection", 5);
 

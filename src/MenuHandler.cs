@@ -215,6 +215,7 @@ public class MenuHandler : MonoBehaviour {
 
     public void SelectDeck(int deckNumber) {
         GameManager.SetDeck(deckNumber);
+        _tmpDeckSelection = GameManager.GetActiveDeck();
         // Restores full speed and sets the override so the 0.5 s iTween move is not frozen by
         // Update; _HideDeckSubMenu clears the override when the same 0.5 s runs out.
         Time.timeScale = 1f;
@@ -555,6 +556,12 @@ public class MenuHandler : MonoBehaviour {
 
     public void SetModeToTimed() {
         _HideModeSubMenu();
+        _tmpModeSelection = GameManager.Mode.TIMED;
+        if (GameManager.IsGameInProgress()) {
+            cancelCurrentGameCanvas.SetActive(true);
+        } else {
+            GameManager.SetMode(GameManager.Mode.TIMED);
+        }
     }
 
     public void SetModeToKeepScore() {
