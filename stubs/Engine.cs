@@ -44,7 +44,7 @@ namespace UnityEngine {
                 if (pair.Key is Component from) {
                     for (Type t = from.GetType(); t != typeof(Component); t = t.BaseType) {
                         foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-                            if ((f.Attributes & FieldAttributes.NotSerialized) != 0) continue;
+                            if (f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
                             object value = f.GetValue(from);
                             f.SetValue(pair.Value, value is Object o && map.TryGetValue(o, out Object mapped) ? mapped : value);
                         }
