@@ -48,7 +48,7 @@ public abstract class GameTest : IDisposable {
     }
 
     /// <summary>Past the title, then a deal of the default five figures.</summary>
-    protected void StartGame() => Run("wait 12", "press StartGameClicked", "wait 3");
+    protected void StartGame() => Run("wait 12", "press StartGameClicked", "wait 4");
 
     /// <summary>An object by its path from the scene's root, active or not; null if none.</summary>
     protected static GameObject Find(string path) {
