@@ -199,14 +199,12 @@ namespace UnityEngine {
         public bool enabled = true;
     }
 
-    public class YieldInstruction { }
-
-    public class WaitForSeconds : YieldInstruction {
+    public class WaitForSeconds {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public sealed class Coroutine : YieldInstruction {
+    public sealed class Coroutine {
         internal IEnumerator routine;
         internal int frame;
         internal float until;

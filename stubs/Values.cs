@@ -10,7 +10,6 @@ namespace UnityEngine {
     public struct Vector3 {
         public float x, y, z;
         public Vector3(float x, float y, float z) { this.x = x; this.y = y; this.z = z; }
-        public Vector3(float x, float y) : this(x, y, 0f) { }
         public static Vector3 zero => new Vector3(0f, 0f, 0f);
         public static Vector3 one => new Vector3(1f, 1f, 1f);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -18,7 +17,6 @@ namespace UnityEngine {
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) =>
             new Vector3(a.x + (b.x - a.x) * t, a.y + (b.y - a.y) * t, a.z + (b.z - a.z) * t);
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
     }
 
     public struct Vector2 {
@@ -93,7 +91,6 @@ namespace UnityEngine {
             Data.TryGetValue(key, out string v) ? v : defaultValue;
         public static void SetInt(string key, int value) => Data[key] = value.ToString();
         public static void SetString(string key, string value) => Data[key] = value;
-        public static void DeleteAll() => Data.Clear();
 
         public static void Save() {
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(_path)));
@@ -113,7 +110,6 @@ namespace UnityEngine {
     public class PropertyAttribute : Attribute { }
 
     public class HeaderAttribute : PropertyAttribute {
-        public readonly string header;
-        public HeaderAttribute(string header) { this.header = header; }
+        public HeaderAttribute(string header) { }
     }
 }
