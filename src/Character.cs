@@ -36,8 +36,9 @@ public class Character : MonoBehaviour {
 
     public void SetSprite(GameManager.Name charName, GameManager.Section section)
     {
-        // Whatever the section, the sprite always goes into headSprite.
-        headSprite.sprite = GameManager.GetSprite(charName, section);
+        // Each section goes into its own renderer: top to head, middle to body, bottom to legs.
+        SpriteRenderer part = section == GameManager.Section.TOP ? headSprite : section == GameManager.Section.MIDDLE ? bodySprite : legsSprite;
+        part.sprite = GameManager.GetSprite(charName, section);
 
 
     }
