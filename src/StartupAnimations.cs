@@ -31,6 +31,8 @@ public class StartupAnimations : MonoBehaviour
         _startupImgWidth = startupBackground.rectTransform.rect.width;
         
         quitGameButtonText.gameObject.SetActive(false);
+        // fadeTextIn turns it back on at alpha 0 and fades it in after the delay.
+        StartCoroutine(fadeTextIn(quitGameButtonText, titleFadeInRate, titleDelaySec));
 
         if (fadeInOnStart)
         {

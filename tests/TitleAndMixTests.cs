@@ -26,6 +26,8 @@ public class TitleAndMixTests : GameTest {
         Assert.True(Find("CloudCanvas").activeSelf);
         Assert.All(Find("MenuCanvas/MenuMover/MenuItems").GetComponentsInChildren<Text>(), t => Assert.Equal(4.2f, t.transform.position.y, 3));
         Assert.Equal(1f, Get<Image>("MenuCanvas/SoundButton").color.a);
+        Assert.True(Find("MenuCanvas/QuitText").activeSelf);
+        Assert.Equal(1f, Get<Text>("MenuCanvas/QuitText").color.a);
         Assert.Equal(Camera.main.ViewportToWorldPoint(new Vector3(1, 1, 0)).x, Find("MenuCanvas/MenuBackground/LimitMarker").transform.position.x, 1);
 
         string left = Figure("Left"), middle = Figure("Middle"), right = Figure("Right");
