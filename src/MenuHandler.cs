@@ -118,6 +118,8 @@ public class MenuHandler : MonoBehaviour {
 
 
     private Vector3 _hamburgerStartPosition;
+    // The number of the latest slide started on each panel; an older slide of that panel stops.
+    private Dictionary<RectTransform, int> _slideNumbers = new Dictionary<RectTransform, int>();
 
     /// <summary>
     /// Hides the confirm dialogs and makes the sound button fully transparent so FadeSoundButtonIn
@@ -362,9 +364,10 @@ public class MenuHandler : MonoBehaviour {
     /// </summary>
     IEnumerator SlideMenuUp(RectTransform txfrm, float rate, float openHeight) {
         float height = txfrm.rect.height;
-        // Tests the live rect height, so a SlideMenuDown started on the same transform can undo
-        // each step; neither coroutine stops the other.
-        while (txfrm.rect.height < openHeight) {
+        _slideNumbers.TryGetValue(txfrm, out int slide);
+        _slideNumbers[txfrm] = ++slide;
+        // A slide started later on the same transform, up or down, ends this one.
+        while (txfrm.rect.height < openHeight && _slideNumbers[txfrm] == slide) {
             height += Time.unscaledDeltaTime  * rate;
             if (height > openHeight) {
                 height = openHeight;
@@ -377,10 +380,12 @@ public class MenuHandler : MonoBehaviour {
 
     IEnumerator SlideMenuDown(RectTransform txfrm, float rate) {
         float height = txfrm.rect.height;
+        _slideNumbers.TryGetValue(txfrm, out int slide);
+        _slideNumbers[txfrm] = ++slide;
 
-        // Ends once the height reaches 0; an already closed menu ends on the first check without
-        // yielding.
-        while (txfrm.rect.height > 0) {
+        // Ends once the height reaches 0, or when a later slide of the same transform starts; an
+        // already closed menu ends on the first check without yielding.
+        while (txfrm.rect.height > 0 && _slideNumbers[txfrm] == slide) {
             height -= Time.unscaledDeltaTime  * rate;
             if (height < 0) {
                 height = 0f;
