@@ -200,11 +200,13 @@ public class MenuHandler : MonoBehaviour {
     public void ToggleDeckSubMenu() {
         if (changeDeckSubMenu.gameObject.activeSelf) {
             changeDeckSubMenu.gameObject.SetActive(false);
+            _changeDeckMenuShowing = false;
         } else {
             _HideDifficultySubMenu();
             _HideLevelSubMenu();
             _HideModeSubMenu();
             changeDeckSubMenu.gameObject.SetActive(true);
+            _changeDeckMenuShowing = true;
             // GetDeckIndex must return a valid index into deckPositions, or this throws.
             deckSelector.position = deckPositions[GameManager.GetDeckIndex(_tmpDeckSelection)].position;
         }
@@ -212,6 +214,7 @@ public class MenuHandler : MonoBehaviour {
 
     private void _HideDeckSubMenu() {
         changeDeckSubMenu.gameObject.SetActive(false);
+        _changeDeckMenuShowing = false;
         _timeOverride = false;
     }
 
