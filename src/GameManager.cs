@@ -344,18 +344,18 @@ public class GameManager : MonoBehaviour {
 		}
 
 		Vector3 offset = new Vector3 (1000, 1000, 0);
-		_leftStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity ) as GameObject;
-		_middleStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity ) as GameObject;
-		_rightStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity ) as GameObject;
+		_leftStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity );
+		_middleStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity );
+		_rightStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity );
 		_leftStartParent.name = "LeftStartParent";
 		_middleStartParent.name = "MiddleStartParent";
 		_rightStartParent.name = "RightStartParent";
 
 		// New figures are spawned far off at (1000, 1000) and their parents are scaled to zero, so
 		// nothing shows until an animation start sets the scale to one.
-		_leftStartMuddle = Instantiate( randomPrefabs [0], offset, Quaternion.identity, _leftStartParent.transform ) as GameObject;
-		_middleStartMuddle = Instantiate( randomPrefabs [1], offset, Quaternion.identity, _middleStartParent.transform ) as GameObject;
-		_rightStartMuddle = Instantiate( randomPrefabs [2], offset, Quaternion.identity, _rightStartParent.transform ) as GameObject;
+		_leftStartMuddle = Instantiate( randomPrefabs [0], offset, Quaternion.identity, _leftStartParent.transform );
+		_middleStartMuddle = Instantiate( randomPrefabs [1], offset, Quaternion.identity, _middleStartParent.transform );
+		_rightStartMuddle = Instantiate( randomPrefabs [2], offset, Quaternion.identity, _rightStartParent.transform );
 
 		_leftStartParent.transform.localScale = Vector3.zero;
 		_middleStartParent.transform.localScale = Vector3.zero;
@@ -540,12 +540,12 @@ public class GameManager : MonoBehaviour {
 
 		// Each part parent is created at the part's attach point minus muddleAnimationOffset, so
 		// the swirl animations work in the same space as the start parents.
-		_leftTopPar = Instantiate(_instance.animatorParentPrefab, leftTop.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity) as GameObject;
-		_leftBotPar = Instantiate(_instance.animatorParentPrefab, leftBot.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity) as GameObject;
-		_middleTopPar = Instantiate(_instance.animatorParentPrefab, middleTop.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity) as GameObject;
-		_middleBotPar = Instantiate(_instance.animatorParentPrefab, middleBot.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity) as GameObject;
-		_rightTopPar = Instantiate(_instance.animatorParentPrefab, rightTop.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity) as GameObject;
-		_rightBotPar = Instantiate(_instance.animatorParentPrefab, rightBot.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity) as GameObject;
+		_leftTopPar = Instantiate(_instance.animatorParentPrefab, leftTop.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity);
+		_leftBotPar = Instantiate(_instance.animatorParentPrefab, leftBot.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity);
+		_middleTopPar = Instantiate(_instance.animatorParentPrefab, middleTop.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity);
+		_middleBotPar = Instantiate(_instance.animatorParentPrefab, middleBot.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity);
+		_rightTopPar = Instantiate(_instance.animatorParentPrefab, rightTop.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity);
+		_rightBotPar = Instantiate(_instance.animatorParentPrefab, rightBot.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity);
 
 		_leftTopPar.name = "LeftTopParent";
 		_leftBotPar.name = "LeftBotParent";
@@ -671,7 +671,7 @@ public class GameManager : MonoBehaviour {
 
 		List<GameObject> activeCards = new List<GameObject> ();
 		foreach (int prefabIndex in charIndices) {
-			GameObject playingCard = Instantiate ( _instance.playingCard, Vector3.zero, Quaternion.identity, _instance.boardCardContainer.transform ) as GameObject;
+			GameObject playingCard = Instantiate ( _instance.playingCard, Vector3.zero, Quaternion.identity, _instance.boardCardContainer.transform );
 			playingCard.transform.position = _instance.newCardCreatePoint.transform.position;
 			playingCard.GetComponent<Image> ().sprite = deckSprite;
 
@@ -680,14 +680,14 @@ public class GameManager : MonoBehaviour {
 			cardComponent.ConfigureCard (name, Section.TOP);
 			activeCards.Add (playingCard);
 
-			playingCard = Instantiate ( _instance.playingCard, _instance.dealerDeck.transform.position, Quaternion.identity, _instance.boardCardContainer.transform ) as GameObject;
+			playingCard = Instantiate ( _instance.playingCard, _instance.dealerDeck.transform.position, Quaternion.identity, _instance.boardCardContainer.transform );
 			playingCard.GetComponent<Image> ().sprite = deckSprite;
 			playingCard.transform.position = _instance.newCardCreatePoint.transform.position;
 			cardComponent = playingCard.GetComponent<Card> ();
 			cardComponent.ConfigureCard (name, Section.MIDDLE);
 			activeCards.Add (playingCard);
 
-			playingCard = Instantiate ( _instance.playingCard, _instance.dealerDeck.transform.position, Quaternion.identity, _instance.boardCardContainer.transform ) as GameObject;
+			playingCard = Instantiate ( _instance.playingCard, _instance.dealerDeck.transform.position, Quaternion.identity, _instance.boardCardContainer.transform );
 			playingCard.GetComponent<Image> ().sprite = deckSprite;
 			playingCard.transform.position = _instance.newCardCreatePoint.transform.position;
 			cardComponent = playingCard.GetComponent<Card> ();
@@ -712,7 +712,7 @@ public class GameManager : MonoBehaviour {
 		float deckSpriteHeight = deckHeight * deckSpriteAspect;
 		float newDeckSpriteWidth = deckWidth / deckSpriteAspect;
 
-		float xDist = _instance.deckBoard.GetComponent<RectTransform> ().rect.width / (float)characterCount;
+		float xDist = _instance.deckBoard.GetComponent<RectTransform> ().rect.width / characterCount;
 		float yDist = _instance.deckBoard.GetComponent<RectTransform> ().rect.size.y/3;
 
 		// Now deal them out
@@ -815,7 +815,7 @@ public class GameManager : MonoBehaviour {
 		// The target is raised only after the delay, so the rolling counter starts together with
 		// its floater.
 		_targetScore += amount;
-		GameObject scoreFloater = Instantiate( prefab, parent ) as GameObject;
+		GameObject scoreFloater = Instantiate( prefab, parent );
 		scoreFloater.transform.position = posn;
 		
 		// The prefab decides which floater script drives the animation. The bonus prefab is
@@ -1269,16 +1269,16 @@ public class GameManager : MonoBehaviour {
 		}
 		
 		Vector3 offset = new Vector3 (1000, 1000, 0);
-		_leftStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity ) as GameObject;
-		_middleStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity ) as GameObject;
-		_rightStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity ) as GameObject;
+		_leftStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity );
+		_middleStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity );
+		_rightStartParent = Instantiate( emptyGameObjectPrefab, muddleAnimationOffset, Quaternion.identity );
 		_leftStartParent.name = "LeftStartParent";
 		_middleStartParent.name = "MiddleStartParent";
 		_rightStartParent.name = "RightStartParent";
 		
-		_leftStartMuddle = Instantiate( randomPrefabs [0], offset, Quaternion.identity, _leftStartParent.transform ) as GameObject;
-		_middleStartMuddle = Instantiate( randomPrefabs [1], offset, Quaternion.identity, _middleStartParent.transform ) as GameObject;
-		_rightStartMuddle = Instantiate( randomPrefabs [2], offset, Quaternion.identity, _rightStartParent.transform ) as GameObject;
+		_leftStartMuddle = Instantiate( randomPrefabs [0], offset, Quaternion.identity, _leftStartParent.transform );
+		_middleStartMuddle = Instantiate( randomPrefabs [1], offset, Quaternion.identity, _middleStartParent.transform );
+		_rightStartMuddle = Instantiate( randomPrefabs [2], offset, Quaternion.identity, _rightStartParent.transform );
 		
 		_leftStartParent.transform.localScale = Vector3.zero;
 		_middleStartParent.transform.localScale = Vector3.zero;

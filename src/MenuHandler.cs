@@ -716,7 +716,7 @@ public class MenuHandler : MonoBehaviour {
         meetTheMuddlesView.Find("Description").Find("Text").GetComponent<Text>().text = _muddleDescriptions[_activeMeetMuddleChar];
         // display active muddle
         muddleContainer.DestroyAllChildren();
-        GameObject muddle = Instantiate(GameManager.GetCharPrefab(_activeMeetMuddleChar), muddleContainer) as GameObject;
+        GameObject muddle = Instantiate(GameManager.GetCharPrefab(_activeMeetMuddleChar), muddleContainer);
         // Scaled by 25 and frozen with the animator off so the character poses still and large on
         // the UI.
         muddle.transform.localScale = new Vector3(25f, 25f, 1f);
