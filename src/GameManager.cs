@@ -368,11 +368,10 @@ public class GameManager : MonoBehaviour {
 		// Animate menu items in
 		float delay = 0f;
 		foreach( RectTransform txfm in menuItems ) {
-			RectTransform tmp = txfm;
 			// Each menu item starts 0.1 s after the one before it. When the loop ends, delay
 			// equals 0.1 times the item count, and the character animation and the sound button
 			// wait for that.
-			StartCoroutine( _FloatTransformIn( tmp, delay += 0.1f ) );
+			StartCoroutine( _FloatTransformIn( txfm, delay += 0.1f ) );
 		}
 
 		Invoke("ShowStartupCharAnimation", delay);
@@ -536,8 +535,6 @@ public class GameManager : MonoBehaviour {
 		rightTop = bodyTxfm.Find ("Top").gameObject;
 		rightBot = bodyTxfm.Find ("Middle").Find ("BottomAttachPoint").Find ("Bottom").gameObject;
 
-		Vector3 animationOffset = new Vector3(1.09f, -3.28f, 0);
-
 		// Each part parent is created at the part's attach point minus muddleAnimationOffset, so
 		// the swirl animations work in the same space as the start parents.
 		_leftTopPar = Instantiate(_instance.animatorParentPrefab, leftTop.transform.parent.position - _instance.muddleAnimationOffset, Quaternion.identity);
@@ -559,25 +556,18 @@ public class GameManager : MonoBehaviour {
 		_middleStartParent.transform.position = _instance.muddleAnimationOffset;
 		_rightStartParent.transform.position = _instance.muddleAnimationOffset;
 
-		// Need to maintain global scale which is dependent on Camera Move To Path
-		Vector3 globalScale = leftTop.transform.parent.lossyScale;
 		// The parts are moved under the swirl parents. Their local scale is set to one so they
 		// take the parent's scale.
 		leftTop.transform.parent = _leftTopPar.transform;
 		leftTop.transform.localScale = Vector3.one;
-		globalScale = leftBot.transform.lossyScale;
 		leftBot.transform.parent = _leftBotPar.transform;
 		leftBot.transform.localScale = Vector3.one;
-		globalScale = middleTop.transform.parent.lossyScale;
 		middleTop.transform.parent = _middleTopPar.transform;
 		middleTop.transform.localScale = Vector3.one;
-		globalScale = middleBot.transform.lossyScale;
 		middleBot.transform.parent = _middleBotPar.transform;
 		middleBot.transform.localScale = Vector3.one;
-		globalScale = rightTop.transform.parent.lossyScale;
 		rightTop.transform.parent = _rightTopPar.transform;
 		rightTop.transform.localScale = Vector3.one;
-		globalScale = rightBot.transform.lossyScale;
 		rightBot.transform.parent = _rightBotPar.transform;
 		rightBot.transform.localScale = Vector3.one;
 
@@ -720,7 +710,6 @@ public class GameManager : MonoBehaviour {
 	}
 
 	void DealCardsToBoard() {
-		Transform deck = dealerDeck.transform;
 
 	}
 
@@ -1038,34 +1027,26 @@ public class GameManager : MonoBehaviour {
 		if (matched) {
 			completedMatchCard = new GameObject ();
 
-			bool needsReorder = false;
-			
 			// Move the top card to Top, mid to Mid and bot to Bot
 			if (_selectedChars [0].section == Section.MIDDLE) {
 				_selectedChars [0].cardInstance.MoveToFrame (_instance.frameCard2.transform.position);
-				needsReorder = true;
 			}
 			if (_selectedChars [0].section == Section.BOTTOM) {
 				_selectedChars [0].cardInstance.MoveToFrame (_instance.frameCard3.transform.position);
-				needsReorder = true;
 			}
 
 			if (_selectedChars [1].section == Section.TOP) {
 				_selectedChars [1].cardInstance.MoveToFrame (_instance.frameCard1.transform.position);
-				needsReorder = true;
 			}
 			if (_selectedChars [1].section == Section.BOTTOM) {
 				_selectedChars [1].cardInstance.MoveToFrame (_instance.frameCard3.transform.position);
-				needsReorder = true;
 			}
 
 			if (_selectedChars [2].section == Section.TOP) {
 				_selectedChars [2].cardInstance.MoveToFrame (_instance.frameCard1.transform.position);
-				needsReorder = true;
 			}
 			if (_selectedChars [2].section == Section.MIDDLE) {
 				_selectedChars [2].cardInstance.MoveToFrame (_instance.frameCard2.transform.position);
-				needsReorder = true;
 			}
 
 			_instance._scoreQueue.Add( new ScoreContainer( score, lastCard.transform.parent, frameCard1.transform.position, 0f, _instance.bonusScorePrefab ) );

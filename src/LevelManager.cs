@@ -43,8 +43,7 @@ public class LevelManager : MonoBehaviour {
             // Example: t = 125.7 gives 2 minutes and 5 seconds, shown as "2:05".
             var minutes = Mathf.FloorToInt(t / 60);
             var seconds = Mathf.FloorToInt(t - minutes * 60);
-            var scoreString = string.Format("{0:0}:{1:00}", minutes, seconds);
-            timerText.text = scoreString;
+            timerText.text = string.Format("{0:0}:{1:00}", minutes, seconds);
         }
         else if(!gameOver) {
             timerText.text = "0:00";
