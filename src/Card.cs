@@ -35,7 +35,7 @@ public class Card : MonoBehaviour, IPointerClickHandler {
         // Move and rotate both take 1s, and the scale tween 0.2s, so the card shrinks before it
         // arrives.
         iTween.MoveTo(gameObject, iTween.Hash("position", _startPosition, "time", 1.0f, "isLocal", false));
-		iTween.RotateTo(gameObject, new Vector3(0,0,0), 1.0f);
+		iTween.RotateTo(gameObject, Vector3.zero, 1.0f);
 
     }
 	/// <summary>

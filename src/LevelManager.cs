@@ -98,7 +98,7 @@ public class LevelManager : MonoBehaviour {
         gameOver = true;
         _gameStarted = false;
         // The panel grows over 2 seconds. MoveLevelOut shrinks it back to zero.
-        iTween.ScaleTo(_instance.gameOverPanel, new Vector3(1f, 1f, 1f), 2f);
+        iTween.ScaleTo(_instance.gameOverPanel, Vector3.one, 2f);
     }
 
     public static void MoveLevelOut() {
