@@ -85,7 +85,7 @@ public class PlayTests : GameTest {
     [Fact]
     public void EachPickScoresBySelectCardsRules() {
         StartGame();
-        List<string> f = FiguresOnBoard();
+        List<string> figures = FiguresOnBoard();
         var floaters = new Dictionary<ScoreFloater, string>();
         void Play(params (string, string)[] hand) {
             foreach (var card in hand) Click(Pick(card.Item1, card.Item2));
@@ -96,10 +96,10 @@ public class PlayTests : GameTest {
                 }
             }
         }
-        Play((f[0], "top"), (f[0], "mid"), (f[0], "bot"));
-        Play((f[1], "bot"), (f[2], "mid"), (f[3], "top"));
-        Play((f[1], "top"), (f[2], "top"), (f[3], "mid"));
-        Play((f[4], "top"), (f[4], "mid"), (f[1], "top"));
+        Play((figures[0], "top"), (figures[0], "mid"), (figures[0], "bot"));
+        Play((figures[1], "bot"), (figures[2], "mid"), (figures[3], "top"));
+        Play((figures[1], "top"), (figures[2], "top"), (figures[3], "mid"));
+        Play((figures[4], "top"), (figures[4], "mid"), (figures[1], "top"));
         Assert.Equal(new[] { "+50", "+100", "+300", "+50", "+50", "+50", "-50", "-50", "+50", "+100", "-50" },
             floaters.Values);
     }

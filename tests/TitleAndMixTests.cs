@@ -44,10 +44,10 @@ public class TitleAndMixTests : GameTest {
     [Fact]
     public void BackgroundClickMixesUntilClickedAgain() {
         Run("wait 12");
-        GameObject title = Find("MiddleStartParent");
+        GameObject titleMix = Find("MiddleStartParent");
         Click("MenuCanvas/MixHandler");
         Assert.Equal("MixMuddlesMusic", MasterAudio.playlistName);
-        Assert.True(title == null);
+        Assert.True(titleMix == null);
 
         GameObject firstMix = Find("MiddleStartParent");
         Run("wait 7.1");
